@@ -317,7 +317,7 @@ namespace Quaveza
             names = nameChord(
                 new List<int>(fingeredFrets),
                 fbControl.Tuning,                
-                Accidental.Flats);
+                Accidental.Flat);
             this.fingeredFrets = new List<int>(fingeredFrets);
             
             
@@ -416,7 +416,7 @@ namespace Quaveza
             // chords over the played root.
             for (int i = 1; i <= intervals.Count; i++)
             {
-                List<int> invertedIntervals = Util.InvertIntervals(intervals, i, ref bassNum);
+                List<int> invertedIntervals = Util.InvertIntervals(intervals, i, out bassNum);
                 newResult = nameChordFromIntervals((rootNum + bassNum) % 12, invertedIntervals, rootNum);
                 if (newResult != null)
                     result.Add(newResult + '/' + Util.NoteNumToName(rootNum));

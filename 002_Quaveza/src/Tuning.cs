@@ -39,16 +39,16 @@ namespace Quaveza
 		}
 		private int[] _octaves;
 		private const int maxTuningLength = 12;
-		private MidiPlayer.ProgramNumber _midiProgram = MidiPlayer.ProgramNumber.ElectricGuitarClean;
+		private MidiPlayer.ProgramNumber _midiProgram = MidiPlayer.ProgramNumber.guitarElectricClean;
 
 		public Tuning(string name, string notes, int[] octaves, MidiPlayer.ProgramNumber midiProgram)
 		{
 			Name = name;
 			NoteString = notes;
 			_octaves = octaves;
-			// AcousticGrandPiano stands for "keep the default", so it can't be chosen through this
+			// pianoAcousticGrand stands for "keep the default", so it can't be chosen through this
 			// constructor and the Mandolin entry gets the clean electric guitar sound.
-			if (midiProgram != MidiPlayer.ProgramNumber.AcousticGrandPiano)
+			if (midiProgram != MidiPlayer.ProgramNumber.pianoAcousticGrand)
 			{
 				_midiProgram = midiProgram;
 			}
@@ -75,11 +75,11 @@ namespace Quaveza
 		{
 			new Tuning("Guitar Standard", "EADGBE"),
 
-			new Tuning("Bass Guitar", "EADG", new int[] {1, 2, 2, 2}, MidiPlayer.ProgramNumber.ElectricBassFinger),
+			new Tuning("Bass Guitar", "EADG", new int[] {1, 2, 2, 2}, MidiPlayer.ProgramNumber.bassElectricFinger),
 
-			new Tuning("Mandolin", "GDAE", new int[] { 5, 6, 7, 7}, MidiPlayer.ProgramNumber.AcousticGrandPiano),
+			new Tuning("Mandolin", "GDAE", new int[] { 5, 6, 7, 7}, MidiPlayer.ProgramNumber.pianoAcousticGrand),
 
-			new Tuning("5-String Banjo", "GDGBD", new int[] { 5, 4, 4, 5, 5}, MidiPlayer.ProgramNumber.Banjo),
+			new Tuning("5-String Banjo", "GDGBD", new int[] { 5, 4, 4, 5, 5}, MidiPlayer.ProgramNumber.banjo),
 
 			new Tuning("Guitar Dropped D", "DADGBE"),
 
@@ -93,13 +93,13 @@ namespace Quaveza
 
 			new Tuning("Guitar Detuned 1/2-step", "EbAbDbGbBbEb"),
 
-			new Tuning("Ukulele (soprano)", "GCEA", new int[] {3, 4, 4, 5}, MidiPlayer.ProgramNumber.AcousticGuitarSteel),
+			new Tuning("Ukulele (soprano)", "GCEA", new int[] {3, 4, 4, 5}, MidiPlayer.ProgramNumber.guitarSteelString),
 
 			new Tuning("7-String Guitar", "BEADGBE"),
 
-			new Tuning("5-String Bass Guitar", "BEADG", new int[] {1, 1, 2, 2, 2}, MidiPlayer.ProgramNumber.ElectricBassFinger),
+			new Tuning("5-String Bass Guitar", "BEADG", new int[] {1, 1, 2, 2, 2}, MidiPlayer.ProgramNumber.bassElectricFinger),
 
-			new Tuning("6-String Bass Guitar", "BEADGC", new int[] {1, 1, 2, 2, 2, 3}, MidiPlayer.ProgramNumber.ElectricBassFinger),
+			new Tuning("6-String Bass Guitar", "BEADGC", new int[] {1, 1, 2, 2, 2, 3}, MidiPlayer.ProgramNumber.bassElectricFinger),
 			
 			new Tuning("<Custom>", ""),
 		};

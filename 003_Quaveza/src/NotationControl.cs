@@ -195,7 +195,7 @@ namespace Quaveza
             int x = (int)Math.Round(noteWidth / 2f + keySigWidth) + hMargin;
 
             // If descending, start at right side of staff
-            if (_fb.scale.Dir == Direction.Descending)
+            if (_fb.scale.Dir == Direction.Down)
             {
                 x += (nNotes - 1) * noteWidth;
             }
@@ -245,7 +245,7 @@ namespace Quaveza
             x = (int)Math.Round(noteWidth / 2f + keySigWidth) + hMargin;
             
             
-            if (_fb.scale.Dir == Direction.Descending)
+            if (_fb.scale.Dir == Direction.Down)
             {
                 x += (nNotes - 1) * noteWidth;
             }

@@ -68,7 +68,7 @@ namespace Quaveza
         char[] keySigOrderFlat = new char[] { 'B', 'E', 'A', 'D', 'G', 'C', 'F' };
         public char accidental = '#';
 
-        public Direction Dir = Direction.Ascending;
+        public Direction Dir = Direction.Up;
 
         /// <summary>
         /// Each character of pattern.Steps is a single-digit semitone step. nums holds the root

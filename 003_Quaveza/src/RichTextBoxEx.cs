@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using GuitarGuiLib;
+
+namespace Quaveza
+{
+    /// <summary>
+    /// A rich text box that holds its own links: each is drawn as a link, shows its tooltip while
+    /// hovered, and raises LinkClicked with its text when clicked.
+    /// </summary>
+    public class RichTextBoxEx : RichTextBox
+    {
+        public class ToolTipDesc
+        {
+            // Called with the link's data while the mouse is over it, and with null when it leaves.
+            public delegate void HoverDelegate(ToolTipDesc tip, object data);
+
+            public string Text;
+            public string ToolTip;
+            public HoverDelegate Hover;
+            public object Data;
+            public int Start;
+
+            public ToolTipDesc(string text, string toolTip, HoverDelegate hover, object data, int start)
+            {
+                Text = text;
+                ToolTip = toolTip;
+                Hover = hover;
+                Data = data;
+                Start = start;
+            }
+        }
+
+        public class RelatedItem
+        {
+            public string Text;
+            public string ToolTip;
+            public ToolTipDesc.HoverDelegate Hover;
+            public object Data;
+
+            public RelatedItem(string text, string toolTip, ToolTipDesc.HoverDelegate hover, object data)
+            {
+                Text = text;
+                ToolTip = toolTip;
+                Hover = hover;
+                Data = data;
+            }
+        }
+
+        private List<ToolTipDesc> links = new List<ToolTipDesc>();
+        private ToolTipDesc hoveredLink;
+        private ToolTipHelper toolTipHelper = new ToolTipHelper();
+
+        public RichTextBoxEx()
+        {
+            toolTipHelper.Attach(this, 500, new ToolTipHelper.PopupDelegate(OnToolTipPopup));
+        }
+
+        // Forgets the links, whose text Clear() has already removed.
+        public void ClearToolTips()
+        {
+            links.Clear();
+            hoveredLink = null;
+        }
+
+        public bool FillRelatedList(string title, string[] items, bool pendingReturn)
+        {
+            return FillRelatedList(title, items, pendingReturn, (int)Font.SizeInPoints);
+        }
+
+        public bool FillRelatedList(string title, string[] items, bool pendingReturn, int fontSize)
+        {
+            RelatedItem[] relatedItems = new RelatedItem[items.Length];
+            for (int i = 0; i < items.Length; i++)
+            {
+                relatedItems[i] = new RelatedItem(items[i], null, null, null);
+            }
+            return FillRelatedListWithTooltips(title, relatedItems, pendingReturn, fontSize);
+        }
+
+        /// <summary>
+        /// Appends "title: " and the items as links separated by ", ", on a new line when
+        /// pendingReturn is true. With no items nothing is appended and pendingReturn comes back
+        /// as it was, so the next list knows whether it needs a line break.
+        /// </summary>
+        public bool FillRelatedListWithTooltips(string title, RelatedItem[] items, bool pendingReturn, int fontSize)
+        {
+            if (items.Length == 0)
+            {
+                return pendingReturn;
+            }
+            appendText(pendingReturn ? "\n" + title + ": " : title + ": ", fontSize, false);
+            string separator = "";
+            foreach (RelatedItem item in items)
+            {
+                appendText(separator, fontSize, false);
+                AppendTextLinkToolTip(item.Text, item.ToolTip, item.Hover, item.Data, fontSize);
+                separator = ", ";
+            }
+            return true;
+        }
+
+        public void AppendTextLinkToolTip(string text, string toolTip, ToolTipDesc.HoverDelegate hover, object data, int fontSize)
+        {
+            links.Add(new ToolTipDesc(text, toolTip, hover, data, TextLength));
+            appendText(text, fontSize, true);
+        }
+
+        private void appendText(string text, int fontSize, bool link)
+        {
+            int start = TextLength;
+            AppendText(text);
+            Select(start, TextLength - start);
+            SelectionFont = new Font(Font.FontFamily, fontSize, link ? FontStyle.Underline : FontStyle.Regular);
+            SelectionColor = link ? Color.Blue : ForeColor;
+            Select(TextLength, 0);
+        }
+
+        // The link under a point of the client area, or null.
+        private ToolTipDesc linkAt(Point p)
+        {
+            int index = GetCharIndexFromPosition(p);
+            // The nearest character is returned even for a point past the end of a line, so the
+            // point must also lie before the next character.
+            if (index < 0 || p.X > GetPositionFromCharIndex(index + 1).X
+                && GetPositionFromCharIndex(index + 1).Y == GetPositionFromCharIndex(index).Y)
+            {
+                return null;
+            }
+            foreach (ToolTipDesc link in links)
+            {
+                if (index >= link.Start && index < link.Start + link.Text.Length)
+                {
+                    return link;
+                }
+            }
+            return null;
+        }
+
+        private void setHoveredLink(ToolTipDesc link)
+        {
+            if (link == hoveredLink)
+            {
+                return;
+            }
+            if (hoveredLink != null && hoveredLink.Hover != null)
+            {
+                hoveredLink.Hover(hoveredLink, null);
+            }
+            hoveredLink = link;
+            if (link != null && link.Hover != null)
+            {
+                link.Hover(link, link.Data);
+            }
+        }
+
+        private string OnToolTipPopup(ToolTipHelper tip, Point clientLocation)
+        {
+            ToolTipDesc link = linkAt(clientLocation);
+            setHoveredLink(link);
+            return link == null ? null : link.ToolTip;
+        }
+
+        protected override void OnMouseLeave(EventArgs e)
+        {
+            setHoveredLink(null);
+            base.OnMouseLeave(e);
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            ToolTipDesc link = linkAt(e.Location);
+            if (link != null && e.Button == MouseButtons.Left)
+            {
+                OnLinkClicked(new LinkClickedEventArgs(link.Text));
+            }
+        }
+    }
+}

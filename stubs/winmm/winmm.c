@@ -1,0 +1,38 @@
+/*
+ * Stand-in for the Windows MIDI output calls that SimpleMidiLib.MidiPlayer makes through
+ * winmm.dll; this machine has no MIDI device. It reports one output device and opens it with a
+ * non-zero handle. Each short message is appended as one line of hex to the file named by the
+ * environment variable WINMM_STUB_LOG, when that is set, so a run can read what was played.
+ * Built to libwinmm.so; Mono finds it for "winmm.dll" when its folder is on LD_LIBRARY_PATH.
+ */
+#include <stdio.h>
+#include <stdlib.h>
+
+int midiOutGetNumDevs(void)
+{
+	return 1;
+}
+
+int midiOutOpen(int *handle, int deviceID, void *proc, int instance, int flags)
+{
+	*handle = 1;
+	return 0;
+}
+
+int midiOutClose(int handle)
+{
+	return 0;
+}
+
+int midiOutShortMsg(int handle, unsigned int message)
+{
+	const char *path = getenv("WINMM_STUB_LOG");
+	if (path != NULL) {
+		FILE *log = fopen(path, "a");
+		if (log != NULL) {
+			fprintf(log, "%06x\n", message);
+			fclose(log);
+		}
+	}
+	return 0;
+}
