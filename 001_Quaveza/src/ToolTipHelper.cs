@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -5,7 +6,8 @@ namespace GuitarGuiLib
 {
 	/// <summary>
 	/// A tooltip whose text depends on where the mouse is in the control: the popup delegate is
-	/// asked for the text at each mouse position, and null means no tip there.
+	/// asked for the text at each mouse position, and null means no tip there. A tip shows once
+	/// the mouse has rested on the same text for the delay.
 	/// </summary>
 	public class ToolTipHelper : ToolTip
 	{
@@ -13,16 +15,38 @@ namespace GuitarGuiLib
 
 		public void Attach(Control control, int delay, PopupDelegate popup)
 		{
-			InitialDelay = delay;
-			ReshowDelay = delay / 5;
+			Timer timer = new Timer();
+			timer.Interval = delay;
+			string text = null;
+			Point location = Point.Empty;
+
 			control.MouseMove += delegate(object sender, MouseEventArgs e)
 			{
-				string text = popup(this, e.Location);
-				// Set only when the text changes, so the tip is not restarted on every move.
-				if ((text ?? "") != GetToolTip(control))
+				string newText = popup(this, e.Location);
+				// Only a change of text starts the wait again, so the tip stays put while the
+				// mouse moves over the same thing.
+				if (newText != text)
 				{
-					SetToolTip(control, text);
+					Hide(control);
+					timer.Stop();
+					text = newText;
+					location = e.Location;
+					if (text != null)
+					{
+						timer.Start();
+					}
 				}
+			};
+			control.MouseLeave += delegate
+			{
+				timer.Stop();
+				Hide(control);
+				text = null;
+			};
+			timer.Tick += delegate
+			{
+				timer.Stop();
+				Show(text, control, location.X, location.Y + Cursor.Current.Size.Height / 2);
 			};
 		}
 	}

@@ -49,7 +49,24 @@ namespace Quaveza
             }
         }
 
+        private class TextStyle
+        {
+            public int Start;
+            public int Length;
+            public Font Font;
+            public Color Color;
+
+            public TextStyle(int start, int length, Font font, Color color)
+            {
+                Start = start;
+                Length = length;
+                Font = font;
+                Color = color;
+            }
+        }
+
         private List<ToolTipDesc> links = new List<ToolTipDesc>();
+        private List<TextStyle> styles = new List<TextStyle>();
         private ToolTipDesc hoveredLink;
         private ToolTipHelper toolTipHelper = new ToolTipHelper();
 
@@ -58,10 +75,11 @@ namespace Quaveza
             toolTipHelper.Attach(this, 500, new ToolTipHelper.PopupDelegate(OnToolTipPopup));
         }
 
-        // Forgets the links, whose text Clear() has already removed.
+        // Forgets the links and styles, whose text Clear() has already removed.
         public void ClearToolTips()
         {
             links.Clear();
+            styles.Clear();
             hoveredLink = null;
         }
 
@@ -96,13 +114,20 @@ namespace Quaveza
             foreach (RelatedItem item in items)
             {
                 appendText(separator, fontSize, false);
-                AppendTextLinkToolTip(item.Text, item.ToolTip, item.Hover, item.Data, fontSize);
+                appendLink(item.Text, item.ToolTip, item.Hover, item.Data, fontSize);
                 separator = ", ";
             }
+            applyStyles();
             return true;
         }
 
         public void AppendTextLinkToolTip(string text, string toolTip, ToolTipDesc.HoverDelegate hover, object data, int fontSize)
+        {
+            appendLink(text, toolTip, hover, data, fontSize);
+            applyStyles();
+        }
+
+        private void appendLink(string text, string toolTip, ToolTipDesc.HoverDelegate hover, object data, int fontSize)
         {
             links.Add(new ToolTipDesc(text, toolTip, hover, data, TextLength));
             appendText(text, fontSize, true);
@@ -110,11 +135,24 @@ namespace Quaveza
 
         private void appendText(string text, int fontSize, bool link)
         {
-            int start = TextLength;
+            styles.Add(new TextStyle(TextLength, text.Length,
+                new Font(Font.FontFamily, fontSize, link ? FontStyle.Underline : FontStyle.Regular),
+                link ? Color.Blue : ForeColor));
             AppendText(text);
-            Select(start, TextLength - start);
-            SelectionFont = new Font(Font.FontFamily, fontSize, link ? FontStyle.Underline : FontStyle.Regular);
-            SelectionColor = link ? Color.Blue : ForeColor;
+        }
+
+        // Mono shifts styles that are set on text at the end of an earlier styled run, so all of
+        // them are set again, in order, from text with no styles; text the caller appended itself
+        // keeps the box's own style.
+        private void applyStyles()
+        {
+            Text = Text;
+            foreach (TextStyle style in styles)
+            {
+                Select(style.Start, style.Length);
+                SelectionFont = style.Font;
+                SelectionColor = style.Color;
+            }
             Select(TextLength, 0);
         }
 
@@ -175,7 +213,8 @@ namespace Quaveza
             ToolTipDesc link = linkAt(e.Location);
             if (link != null && e.Button == MouseButtons.Left)
             {
-                OnLinkClicked(new LinkClickedEventArgs(link.Text));
+                // Raised once the mouse event is over, since a handler may well refill this box.
+                BeginInvoke((MethodInvoker)delegate { OnLinkClicked(new LinkClickedEventArgs(link.Text)); });
             }
         }
     }
