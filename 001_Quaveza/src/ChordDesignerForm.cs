@@ -583,15 +583,14 @@ namespace Quaveza
                     chordName = chordName.Replace("dim", "m");
                 }
 
-                // Each later extension overwrites lastPart, so the highest one present wins. The
-                // 13 test uses aug4 (6), as the code stands.
+                // Each later extension overwrites lastPart, so the highest one present wins.
                 if (intervals.Remove(maj2))
                     lastPart = "9";
 
                 if (intervals.Remove(p4))
                     lastPart = "11";
 
-                if (intervals.Remove(aug4))
+                if (intervals.Remove(maj6))
                     lastPart = "13";
 
             }
@@ -617,7 +616,7 @@ namespace Quaveza
                 if (intervals.Remove(p4))
                     lastPart = "maj11";
 
-                if (intervals.Remove(aug4))
+                if (intervals.Remove(maj6))
                     lastPart = "maj13";
             }
             else if (intervals.Remove(maj6))

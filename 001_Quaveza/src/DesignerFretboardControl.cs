@@ -610,6 +610,10 @@ namespace Quaveza
 			int yy = clientLocation.Y - (int)topOffset;
 
 			int fretIndex = (int)Math.Ceiling(xx / fretWidth);
+			if (lefty)
+			{
+				fretIndex = numFrets - fretIndex;
+			}
 			int stringIndex = (numStrings - 1) - ((int)(Math.Ceiling(yy / stringHeight - .5)));
 
 			// String numbers in tooltips count from the top row as 1, the reverse of the array

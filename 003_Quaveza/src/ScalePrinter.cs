@@ -97,8 +97,7 @@ namespace Quaveza
             {
                 int heightAvailable = _tabControl.Height;
 
-                // The check compares against r.Height, not r.Bottom, while top starts at r.Top.
-                if (top + heightAvailable > r.Height)
+                if (top + heightAvailable > r.Bottom)
                 {
                     if (allowMorePages)
                     {
@@ -109,7 +108,7 @@ namespace Quaveza
                     {
                         // Nothing is on this page yet, so the view is cut to the space left rather
                         // than moved to yet another page.
-                        heightAvailable = r.Height - top;
+                        heightAvailable = r.Bottom - top;
                     }
                 }
 
@@ -125,7 +124,7 @@ namespace Quaveza
             {
                 int heightAvailable = _notationControl.Height;
 
-                if (top + heightAvailable > r.Height)
+                if (top + heightAvailable > r.Bottom)
                 {
                     if (allowMorePages)
                     {
@@ -134,12 +133,12 @@ namespace Quaveza
                     }
                     else
                     {
-                        heightAvailable = r.Height - top;
+                        heightAvailable = r.Bottom - top;
                     }
                 }
                 // The notation view is also clamped to the space left, even after the page-break
                 // check.
-                heightAvailable = Math.Min(heightAvailable, r.Height - top);
+                heightAvailable = Math.Min(heightAvailable, r.Bottom - top);
 
                 if (render) 
                 {
