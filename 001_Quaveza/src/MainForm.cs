@@ -58,13 +58,13 @@ namespace Quaveza
             tabPageChordDesigner.Controls.Add(chordDesignerForm);
         }
 
-        // Mono sizes the tab pages only once the window has its handle, so the pages' controls
-        // are docked here; docked earlier they would shrink to a blank page's size.
+        // Mono sizes the tab pages only once the window has its handle, so the Scalerator is
+        // docked here; docked earlier it would shrink to a blank page's size. The Chord Designer
+        // keeps its designed size.
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             scaleratorControl.Dock = DockStyle.Fill;
-            chordDesignerForm.Dock = DockStyle.Fill;
         }
 
         // The Scalerator has nothing to print until its first scalerate.

@@ -46,7 +46,8 @@ namespace GuitarGuiLib
 			timer.Tick += delegate
 			{
 				timer.Stop();
-				Show(text, control, location.X, location.Y + Cursor.Current.Size.Height / 2);
+				// Below the pointer: a tip under it would take the mouse from the control.
+				Show(text, control, location.X, location.Y + SystemInformation.CursorSize.Height);
 			};
 		}
 	}

@@ -135,6 +135,12 @@ namespace Quaveza
 
         private void appendText(string text, int fontSize, bool link)
         {
+            // Text the caller appended itself since the last call keeps the box's own style.
+            int styledEnd = styles.Count == 0 ? 0 : styles[styles.Count - 1].Start + styles[styles.Count - 1].Length;
+            if (styledEnd < TextLength)
+            {
+                styles.Add(new TextStyle(styledEnd, TextLength - styledEnd, Font, ForeColor));
+            }
             styles.Add(new TextStyle(TextLength, text.Length,
                 new Font(Font.FontFamily, fontSize, link ? FontStyle.Underline : FontStyle.Regular),
                 link ? Color.Blue : ForeColor));
@@ -142,8 +148,7 @@ namespace Quaveza
         }
 
         // Mono shifts styles that are set on text at the end of an earlier styled run, so all of
-        // them are set again, in order, from text with no styles; text the caller appended itself
-        // keeps the box's own style.
+        // them are set again, in order, from text with no styles.
         private void applyStyles()
         {
             Text = Text;
