@@ -43,6 +43,10 @@ namespace GuitarGuiLib
 				Hide(control);
 				text = null;
 			};
+			control.Disposed += delegate
+			{
+				timer.Dispose();
+			};
 			timer.Tick += delegate
 			{
 				timer.Stop();

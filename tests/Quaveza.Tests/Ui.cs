@@ -64,5 +64,64 @@ namespace Quaveza.Tests
         {
             Raise(control, "OnKeyPress", new KeyPressEventArgs('\r'));
         }
+
+        // Runs the action, answers the error box it shows as a user would, and returns the box's
+        // message (null when none was shown).
+        public static string AnswerErrorBox(Action action)
+        {
+            string message = null;
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.Text == "Quaveza Toolbox Error")
+                    {
+                        // Mono's message box keeps its text in this field.
+                        message = (string)Field(form, "msgbox_text");
+                        timer.Stop();
+                        form.Close();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return message;
+        }
+
+        // Runs the action with the MIDI stand-in logging to a file, pumping until done says so,
+        // and returns the messages sent as (status, data1, data2).
+        public static int[][] MidiLog(Action action, Func<bool> done)
+        {
+            string path = System.IO.Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("WINMM_STUB_LOG", path);
+            try
+            {
+                action();
+                Pump(15000, done);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WINMM_STUB_LOG", null);
+            }
+            string[] lines = System.IO.File.ReadAllLines(path);
+            int[][] messages = new int[lines.Length][];
+            for (int i = 0; i < lines.Length; i++)
+            {
+                int m = Convert.ToInt32(lines[i], 16);
+                messages[i] = new int[] { m & 0xff, (m >> 8) & 0xff, m >> 16 };
+            }
+            return messages;
+        }
+
+        // The notes started, in order: note-ons with a velocity.
+        public static int[] NotesOn(int[][] messages)
+        {
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
+                System.Linq.Enumerable.Where(messages, m => m[0] == 0x90 && m[2] > 0), m => m[1]));
+        }
     }
 }
