@@ -218,7 +218,7 @@ namespace Quaveza
 				if (_octaves == null)
 				{
 					// Octaves are guessed from 3, going up one whenever a string's pitch class is
-					// not above the string before; for example EADGBE gives 3,3,3,3,3,4.
+					// not above the string before; for example EADGBE gives 3,4,4,4,5,5.
 					_octaves = new int[NoteNums.Length];
 					int prev = -1;
 					int curr = 3;
