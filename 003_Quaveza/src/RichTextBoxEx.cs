@@ -174,7 +174,9 @@ namespace Quaveza
             }
             foreach (ToolTipDesc link in links)
             {
-                if (index >= link.Start && index < link.Start + link.Text.Length)
+                // A link counts only while its text is still there: setting Text replaces it.
+                if (index >= link.Start && index < link.Start + link.Text.Length
+                    && string.CompareOrdinal(Text, link.Start, link.Text, 0, link.Text.Length) == 0)
                 {
                     return link;
                 }

@@ -171,6 +171,12 @@ namespace Quaveza.Tests
             Ui.Mouse(results, "OnMouseClick", p.X + 3, p.Y + 5);
             Ui.Pump(2000, () => clicked.Count == 2);
             Assert.Null(clicked[1][2]);
+
+            // Once the names give way to the help text, a click there names nothing.
+            Ui.Find<Button>(cd, "buttonClearAll").PerformClick();
+            Ui.Mouse(results, "OnMouseClick", p.X + 3, p.Y + 5);
+            Ui.Pump(300);
+            Assert.Equal(2, clicked.Count);
             Ui.Close(cd);
         }
 
