@@ -165,10 +165,10 @@ namespace Quaveza
         private ToolTipDesc linkAt(Point p)
         {
             int index = GetCharIndexFromPosition(p);
+            Point next = GetPositionFromCharIndex(index + 1);
             // The nearest character is returned even for a point past the end of a line, so the
             // point must also lie before the next character.
-            if (index < 0 || p.X > GetPositionFromCharIndex(index + 1).X
-                && GetPositionFromCharIndex(index + 1).Y == GetPositionFromCharIndex(index).Y)
+            if (index < 0 || p.X > next.X && next.Y == GetPositionFromCharIndex(index).Y)
             {
                 return null;
             }
