@@ -67,7 +67,6 @@ namespace Quaveza.Tests
             DesignerFretboardControl fb = Board(cd);
             Finger(fb, "x32010");
             Assert.Equal(new[] { -1, 3, 2, 0, 1, 0 }, fb.FingeredFrets);
-            Assert.StartsWith("C", Results(cd));
             Assert.Equal("C", Results(cd).Split(',')[0].Trim());
 
             // A marked fret clicked again leaves its string unplayed.
