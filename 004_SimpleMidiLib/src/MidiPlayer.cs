@@ -168,8 +168,8 @@ namespace SimpleMidiLib
             return (uint)((velocity << 16) | (noteNum << 8) | status);
         }
 
-        // returns true if success
-        private bool openMidi()
+        // returns true if success; the device stays open for holdTime ms and then 5 seconds more
+        private bool openMidi(int holdTime = 0)
         {
             if (handle == 0)
             {
@@ -195,9 +195,9 @@ namespace SimpleMidiLib
             }
             lock (closeTimer)
             {
-                // Each successful use restarts a single 5 second countdown, so the device closes
-                // only after 5 seconds with no playing.
-                closeTimer.Change(5000, Timeout.Infinite);
+                // Each successful use restarts a single countdown, so the device closes only after
+                // 5 seconds with no playing.
+                closeTimer.Change(holdTime + 5000, Timeout.Infinite);
             }
 
             return true;
@@ -233,6 +233,11 @@ namespace SimpleMidiLib
 
         private void startThread()
         {
+            lock (messageQueue)
+            {
+                // A quit the worker has not read yet is taken back, so what is queued next plays.
+                messageQueue.Remove(MidiMsg.quit);
+            }
             // Only one worker runs at a time. A second call while it is alive does nothing.
             if (thread != null)
                 return;
@@ -439,7 +444,8 @@ namespace SimpleMidiLib
         public void ProgramChange(byte progNum)
         {
             // This goes to the current handle. While the device is closed the handle is 0.
-            midiOutShortMsg(handle, MakeMsg(StatusByte.GetProgramChange(channel), progNum, 0));
+            // progNum counts from 1, as ProgramNumber does, and the message counts from 0.
+            midiOutShortMsg(handle, MakeMsg(StatusByte.GetProgramChange(channel), (byte)(progNum - 1), 0));
         }
 
         public void QueueNote(byte note, int duration, ProgramNumber programNum)
@@ -482,10 +488,11 @@ namespace SimpleMidiLib
             if (curThread != null)
             {
                 // The quit lands behind the queued items. Join therefore returns once they finish
-                // or the timeout ends, and the worker is then dropped either way.
+                // or the timeout ends; the worker is dropped only once it has ended, so a later
+                // Queue call goes on with it instead of starting a second one.
                 sendMsg(MidiMsg.quit, true);
-                curThread.Join(millisecondsTimeout);
-                thread = null;
+                if (curThread.Join(millisecondsTimeout))
+                    thread = null;
             }
         }
 
@@ -496,7 +503,7 @@ namespace SimpleMidiLib
 
         public void PlayNote(byte noteNum, int duration, ProgramNumber programNum)
         {
-            if (openMidi())
+            if (openMidi(duration))
             {
                 // defaultProgram keeps whatever program was last set, and any other value switches
                 // the channel first.
@@ -522,7 +529,7 @@ namespace SimpleMidiLib
 
         public void PlayChord(byte[] noteNums, int duration, int delay, ProgramNumber programNum)
         {
-            if (openMidi())
+            if (openMidi(Math.Max(duration, delay * noteNums.Length) + delay * noteNums.Length))
             {
                 if (programNum != ProgramNumber.defaultProgram)
                     ProgramChange((byte)programNum);

@@ -130,7 +130,7 @@ namespace Quaveza.Tests
                 () => { SimpleMidiLib.MidiPlayer.Instance.Join(5000); return true; });
             // C3 E3 G3 C4 E4, one after another, after the clean electric guitar is chosen.
             Assert.Equal(new[] { 48, 52, 55, 60, 64 }, Ui.NotesOn(messages));
-            Assert.Contains(messages.TakeWhile(m => m[0] != 0x90), m => m[0] == 0xc0 && m[1] == 28);
+            Assert.Contains(messages.TakeWhile(m => m[0] != 0x90), m => m[0] == 0xc0 && m[1] == 27);
             Ui.Close(cd);
         }
 

@@ -30,9 +30,10 @@ namespace Quaveza.Tests
                 if (m[0] == 0xc0) programs.Add("program " + m[1]);
                 if (m[0] == 0x90 && m[2] > 0) programs.Add("note " + m[1]);
             }
-            // The default program of a note keeps the banjo chosen for the chord before it.
-            Assert.Equal(new[] { "program 28", "note 60", "program 106", "note 64", "note 67", "note 62" },
-                programs.GetRange(programs.IndexOf("program 28"), 6));
+            // The default program of a note keeps the banjo chosen for the chord before it; the
+            // message counts programs from 0.
+            Assert.Equal(new[] { "program 27", "note 60", "program 105", "note 64", "note 67", "note 62" },
+                programs.GetRange(programs.IndexOf("program 27"), 6));
         }
 
         [Fact]
@@ -47,6 +48,31 @@ namespace Quaveza.Tests
             }, () => { player.Join(5000); return true; });
 
             Assert.Equal(new[] { 60, 62, 50, 54 }, Ui.NotesOn(messages));
+        }
+
+        [Fact]
+        public void QueueingAfterAJoinThatTimedOutGoesOnWithTheSameWorker()
+        {
+            int[][] messages = Ui.MidiLog(() =>
+            {
+                player.QueueNote(60, 300, MidiPlayer.ProgramNumber.defaultProgram);
+                player.QueueNote(61, 20, MidiPlayer.ProgramNumber.defaultProgram);
+                player.Join(50);
+                player.QueueNote(62, 20, MidiPlayer.ProgramNumber.defaultProgram);
+                // Time for the worker to reach the end of the queue.
+                System.Threading.Thread.Sleep(600);
+            }, () => { player.Join(5000); return true; });
+
+            Assert.Equal(new[] { 60, 61, 62 }, Ui.NotesOn(messages));
+        }
+
+        [Fact]
+        public void ANoteLongerThanTheIdleTimeIsStoppedBeforeTheDeviceCloses()
+        {
+            int[][] messages = Ui.MidiLog(() => player.QueueNote(60, 5300, MidiPlayer.ProgramNumber.defaultProgram),
+                () => { player.Join(8000); return true; });
+
+            Assert.Contains(messages, m => m[0] == 0x80 && m[1] == 60);
         }
 
         [Fact]

@@ -211,8 +211,8 @@ namespace Quaveza.Tests
 
             Tuning standard = Tuning.StandardTunings[0];
             Assert.Equal(notes.Select(n => (int)n.GetMidiNoteNum(standard)), Ui.NotesOn(messages).Take(notes.Length));
-            // The clean electric guitar is chosen before the first note.
-            Assert.Contains(messages.TakeWhile(m => m[0] != 0x90), m => m[0] == 0xc0 && m[1] == 28);
+            // The clean electric guitar, program 27 counted from 0, is chosen before the first note.
+            Assert.Contains(messages.TakeWhile(m => m[0] != 0x90), m => m[0] == 0xc0 && m[1] == 27);
             Assert.Equal(notes.Length, highlighted.Count);
             Ui.Close(sc);
         }
