@@ -29,7 +29,7 @@ namespace Quaveza
 	{
 		/// <summary>
 		/// Lookup takes the first entry whose interval list matches exactly, so among lists that
-		/// repeat ("aug7" and "7#5", "dim7" and "m7b5") the later one is never returned.
+		/// repeat ("aug7" and "7#5") the later one is never returned.
 		/// </summary>
 		public static ChordFormula[] Formulas =
 		{
@@ -41,7 +41,7 @@ namespace Quaveza
 			new ChordFormula(new Interval[] {Interval.m3, Interval.p5, Interval.m7}, "m7"),
 			new ChordFormula(new Interval[] {Interval.maj3, Interval.p5, Interval.maj7}, "maj7"),
 			new ChordFormula(new Interval[] {Interval.m3, Interval.p5, Interval.maj7}, "mMaj7"),
-			new ChordFormula(new Interval[] {Interval.m3, Interval.aug4, Interval.m7}, "dim7"),
+			new ChordFormula(new Interval[] {Interval.m3, Interval.aug4, Interval.dim7}, "dim7"),
 			new ChordFormula(new Interval[] {Interval.maj3, Interval.m6, Interval.m7}, "aug7"),
 			new ChordFormula(new Interval[] {Interval.maj2, Interval.p5}, "sus2"),
 			new ChordFormula(new Interval[] {Interval.p4, Interval.p5}, "sus4"),

@@ -158,15 +158,14 @@ namespace Quaveza
 			string ret;
 			if (i >= 10)
 			{
-				// For 11 to 13 this gives "11st", "12nd" and "13rd", since only the last digit
-				// picks the suffix.
 				ret = "" + i / 10;
 			}
 			else
 			{
 				ret = "";
 			}
-			switch (i % 10)
+			// 11 to 13 take "th", like the other teens.
+			switch (i / 10 % 10 == 1 ? -1 : i % 10)
 			{
 				case 1:
 					return ret + "1st";
@@ -191,12 +190,12 @@ namespace Quaveza
 			chord.AddRange(chordIn);
 			int cn = chord.Count;
 
-			// Because the root is counted, a step count equal to the note count wraps to 0, and
-			// chordIn[-1] then throws.
+			// Because the root is counted, a step count equal to the note count wraps to 0, root
+			// position, with no movement.
 			steps %= cn;
 
 			List<int> ret = new List<int>();
-			movement = chordIn[steps-1];
+			movement = chord[steps];
 			for (int i = 1; i < cn; i++)
 			{
 				ret.Add((chord[(i + steps) % cn] + 12 - movement) % 12);

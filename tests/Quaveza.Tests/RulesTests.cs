@@ -30,6 +30,14 @@ namespace Quaveza.Tests
             Assert.Equal("C", cd.nameChordFromIntervals(3, new List<int> { 2, 4, 7 }, 5));
             Assert.Null(name(new int[0]));
             cd.Dispose();
+
+            Assert.Equal("dim7", ChordFormula.LookupByIntervals(new List<int> { 3, 6, 9 }).Suffix);
+            Assert.Equal("m7b5", ChordFormula.LookupByIntervals(new List<int> { 3, 6, 10 }).Suffix);
+            // Inverting by none, or by every note, is root position.
+            int movement;
+            Assert.Equal(new[] { 4, 7 }, Util.InvertIntervals(new List<int> { 4, 7 }, 0, out movement));
+            Assert.Equal(0, movement);
+            Assert.Equal(new[] { 4, 7 }, Util.InvertIntervals(new List<int> { 4, 7 }, 3, out movement));
         }
 
         static string Spelled(string root, string pattern)

@@ -118,6 +118,8 @@ namespace Quaveza.Tests
             ScaleratorControl sc = Scalerated("C", "major");
             RichTextBoxEx chords = Box(sc, "richTextBoxRelatedChords");
             Assert.StartsWith("Contained in this scale: C, F, G, Dm, Em, Am", chords.Text);
+            // B D F A is half-diminished, not a diminished seventh.
+            Assert.DoesNotContain("Bdim7", chords.Text);
 
             MouseOnText(chords, "Dm", "OnMouseMove");
             // D, F and A, counted from A = 0.
