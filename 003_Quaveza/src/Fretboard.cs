@@ -63,6 +63,9 @@ namespace Quaveza
             int prevId = -1;
             for (int i = 0; i < nStrings; i++)
             {
+                // Frets the new scale does not reach are cleared of an earlier scale's notes.
+                for (int k = 0; k < nFrets; k++)
+                    board[i][k] = -1;
                 int j = 0;
                 for (; j < 12; j++)
                 {

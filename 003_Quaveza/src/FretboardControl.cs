@@ -135,6 +135,7 @@ namespace Quaveza
 				{
 					components.Dispose();
 				}
+				_woodBm.Dispose();
 			}
 
 			base.Dispose(disposing);
@@ -238,6 +239,10 @@ namespace Quaveza
 			DoPaintNoTransform(e, bounds, paintBackground);
 			g.Transform = oldt;
 			g.SetClip(r);
+			oldt.Dispose();
+			t.Dispose();
+			// The sizes are set back to this control's own, so clicks map to its cells again.
+			computeBounds(ClientRectangle);
 		}
 
 		private void DoPaintNoTransform(PaintEventArgs e, Rectangle bounds, bool paintBackground)
@@ -324,6 +329,7 @@ namespace Quaveza
 				float y = i*_stringHeight + _topOffset;
 				g.DrawLine(p, _leftOffset, y, _fretWidth*(nFrets-1) + _leftOffset, y);
 			}
+			p.Dispose();
 
 			if (_fb == null)
 			{
@@ -345,6 +351,7 @@ namespace Quaveza
 					stringFormat.Alignment = StringAlignment.Center;
 					stringFormat.LineAlignment = StringAlignment.Center;
 					g.DrawString(noScale, font, SystemBrushes.Window, noScaleBounds, stringFormat);
+					stringFormat.Dispose();
 				}
 				finally
 				{
@@ -735,15 +742,15 @@ namespace Quaveza
 						}
 					}
 				}
-				// Handlers run before _noteSpan is updated, so a listener that reads NoteSpan sees
-				// the previous value.
-				if (h != null)
-					h();
 				// Span in letter names from first to last note: adding notesPerOctave keeps the
 				// difference positive, and each crossing adds 7. For example, letters 2 to 0 with
 				// one crossing give (0-2+7)%7+7 = 12.
 				_noteSpan = ((_scale.GetNoteLetterNum(currNote) - _scale.GetNoteLetterNum(firstNoteInScale) + notesPerOctave)
 					% notesPerOctave) + (octavesCrossed*notesPerOctave);
+				// Handlers run after _noteSpan is updated, so a listener that reads NoteSpan sees
+				// the new value.
+				if (h != null)
+					h();
 			}
 			Invalidate();
 		}

@@ -77,6 +77,8 @@ namespace Quaveza
 				{
 					components.Dispose();
 				}
+				foreach (Bitmap bm in new Bitmap[] { _noteBmUp, _noteBmDown, _halfNoteBmUp, _halfNoteBmDown, _sharpBm, _flatBm, _naturalBm, _trebleClefBm })
+					bm.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -164,6 +166,8 @@ namespace Quaveza
             g.Transform = transformSave;
 
             g.SetClip(clipSave);
+            transformSave.Dispose();
+            m.Dispose();
 
         }
         /// <summary>

@@ -72,6 +72,7 @@ namespace Quaveza
                     RectangleF titleRect = new RectangleF(r.Left, r.Top - titleSize.Height, r.Width, titleSize.Height);
                     g.DrawString(_scaleName, font, SystemBrushes.WindowText, titleRect, sf);
                 }
+                sf.Dispose();
             }
             base.OnPrintPage(e);
 

@@ -457,7 +457,16 @@ namespace Quaveza
             }
             comboBoxRoot.SelectedIndex = Util.NoteNameToNum(rootname);
             comboBoxType.SelectedItem = hi.Pattern;
-            comboBoxTuning.SelectedItem = hi.Tuning;
+            // A tuning not in the standard list is shown as the custom entry, as in the other
+            // overload.
+            if (Array.IndexOf<Tuning>(Tuning.StandardTunings, hi.Tuning) != -1)
+            {
+                comboBoxTuning.SelectedItem = hi.Tuning;
+            }
+            else
+            {
+                comboBoxTuning.SelectedIndex = comboBoxTuning.Items.Count - 1;
+            }
             textBoxTuning.Text = hi.Tuning.NoteString;
 
             // false means replaying a history item never adds a new entry.
@@ -742,8 +751,8 @@ namespace Quaveza
             midiGoing = false;
             this.BeginInvoke((MethodInvoker)delegate {
                 // Restores the state saved when playback started, together with any change
-                // TurnOnScalerateButton recorded during playback.
-                buttonScalerate.Enabled = enableScalerateButton;
+                // TurnOnScalerateButton recorded during playback or made directly since it ended.
+                buttonScalerate.Enabled = buttonScalerate.Enabled || enableScalerateButton;
                 fretboardControl.HighlightedNote = null;
                 tabControl.HighlightedNote = null;
                 notationControl.HighlightedNote = null;
@@ -834,6 +843,8 @@ namespace Quaveza
             {
                 doc.Print();
             }
+            dialog.Dispose();
+            doc.Dispose();
         }
 
         public void PrintPreview()
@@ -847,6 +858,8 @@ namespace Quaveza
             // The preview opens at the same bounds as this control.
             dialog.Bounds = this.Bounds;
             dialog.ShowDialog(this);
+            dialog.Dispose();
+            doc.Dispose();
         }
 
         private void splitButtonBack_Click(object sender, EventArgs e)

@@ -36,6 +36,7 @@ namespace Quaveza
 				{
 					components.Dispose();
 				}
+				_tabBitmap.Dispose();
 			}
 
 			base.Dispose(disposing);
@@ -93,6 +94,8 @@ namespace Quaveza
 			DoPaintNoTransform(g, bounds);
 			g.Transform = oldt;
 			g.SetClip(clip);
+			oldt.Dispose();
+			t.Dispose();
 		}
 
 		private void DoPaintNoTransform(Graphics g, Rectangle bounds)

@@ -95,6 +95,10 @@ namespace Quaveza.Tests
             string[] rows = fb.ToString().Split('\n');
             Assert.StartsWith("E: |E  |F  |-  |G  |", rows[0]);
             Assert.StartsWith("A: |A  |-  |B  |C  |", rows[4]);
+
+            // Scalerated again, frets the new scale leaves out are empty.
+            fb.scalerate("C", Pattern.patPentMaj);
+            Assert.Equal(-1, fb.GetNoteIndex(0, 1));
         }
 
         [Fact]

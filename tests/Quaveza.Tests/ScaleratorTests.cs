@@ -37,9 +37,13 @@ namespace Quaveza.Tests
             Assert.All(notes, n => Assert.InRange(n.FretIndex, 0, 4));
             Assert.Equal("E: |E  |F  |-  |G  |", Fretboard(sc).Fb.ToString().Split('\n')[5].Substring(0, 20));
 
+            // The views told of the new selection read its span, 16 letters here and not 17.
+            int spanSeen = -1;
+            Fretboard(sc).SelectionMoved += () => spanSeen = Fretboard(sc).NoteSpan;
             Ui.Find<ComboBox>(sc, "comboBoxType").SelectedItem = Pattern.GetByName("natural minor");
             Ui.PressEnter(Ui.Find<TextBox>(sc, "textBoxTuning"));
             Assert.Equal("C natural minor (Guitar Standard Tuning)", Caption(sc));
+            Assert.Equal(16, spanSeen);
             Ui.Close(sc);
         }
 
@@ -72,6 +76,10 @@ namespace Quaveza.Tests
             Assert.Equal("C major (Guitar Standard Tuning)", Caption(sc));
             Assert.Equal(0, tunings.SelectedIndex);
             Assert.Equal("EADGBE", tuning.Text);
+
+            // Back to the custom tuning while the standard one is picked.
+            Ui.Find<SplitButton>(sc, "splitButtonBack").PerformClick();
+            Assert.Equal("C major (CGCGCE Tuning)", Caption(sc));
             Ui.Close(sc);
         }
 
