@@ -695,9 +695,9 @@ namespace Quaveza
 
             foreach (Control c in panel.Controls)
             {
-                // The check y > vspace lets a row wrap only after the first one, so a control too
-                // wide to fit stays on the first row.
-                if (x + c.Width + hpad > sz.Width && y > vspace)
+                // The check x > hpad lets a row wrap only after its first control, so a control
+                // too wide to fit still gets a row.
+                if (x + c.Width + hpad > sz.Width && x > hpad)
                 {
                     // wrap to the next line
                     y += rowHeight + vspace;
@@ -740,7 +740,7 @@ namespace Quaveza
                 // This second pass has to wrap with the same test as the measuring pass so that
                 // rowWidths and rowCounts index the same rows; that is why hpad is set from row 0
                 // before the loop begins.
-                if (x + c.Width + hpad > sz.Width && y > vspace)
+                if (x + c.Width + hpad > sz.Width && x > hpad)
                 {
                     // wrap to the next line
                     y += rowHeight + vspace;
@@ -954,6 +954,8 @@ namespace Quaveza
             {
                 form5.Print();
             }
+            form6.Dispose();
+            form5.Dispose();
         }
 
         public void PrintPreview()
@@ -966,6 +968,8 @@ namespace Quaveza
             form6.Bounds = Bounds;
 
             form6.ShowDialog(this);
+            form6.Dispose();
+            form5.Dispose();
         }
 
 
@@ -1054,6 +1058,7 @@ namespace Quaveza
 
                 // Everything fits on one landscape page.
                 e.HasMorePages = false;
+                titleFormat.Dispose();
 
             }
 

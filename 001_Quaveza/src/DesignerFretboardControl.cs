@@ -183,6 +183,11 @@ namespace Quaveza
 
 			g.Transform = oldMatrix;
 			g.SetClip(oldClip);
+			oldMatrix.Dispose();
+			newMatrix.Dispose();
+			// The sizes are set back to this control's own, so clicks and hover map to its cells
+			// again.
+			computeBounds();
 		}
 		protected override void OnPaint(PaintEventArgs e)
 		{
@@ -691,6 +696,7 @@ namespace Quaveza
 				{
 					components.Dispose();
 				}
+				woodBm.Dispose();
 			}
 			base.Dispose( disposing );
 		}
