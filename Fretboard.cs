@@ -129,28 +129,28 @@ namespace Quaveza
 
         public override string ToString()
         {
-            StringBuilder foo = new StringBuilder();
+            StringBuilder ret = new StringBuilder();
 
             // Lists strings from the highest index down to the lowest.
             for (int i = nStrings - 1; i >= 0; i--)
             {
-                foo.AppendFormat("{0,-1}: |",
+                ret.AppendFormat("{0,-1}: |",
                     Util.NoteNumToName(noteNums[i], scale.accidental));
                 for (int j = 0; j < nFrets; j++)
                 {
                     if (board[i][j] == -1)
                     {
-                        foo.Append("-  |");
+                        ret.Append("-  |");
                     }
                     else
                     {
-                        foo.AppendFormat("{0,-3}|",
+                        ret.AppendFormat("{0,-3}|",
                             GetNoteName(i, j));
                     }
                 }
-                foo.Append("\n");
+                ret.Append("\n");
             }
-            return foo.ToString();
+            return ret.ToString();
         }
 
 

@@ -185,12 +185,12 @@ namespace Quaveza
                 return;
             }
 
-            SizeF msga;
+            SizeF messageSize;
             using (Font font = new Font(FontFamily.GenericSerif, 10)) {
-                msga = g.MeasureString("Note: Octave may be adjusted to better fit staff.", font);
+                messageSize = g.MeasureString("Note: Octave may be adjusted to better fit staff.", font);
                 g.DrawString("Note: Octave may be adjusted to better fit staff.", font, SystemBrushes.WindowText,
-                    bounds.Width / 2 - msga.Width / 2,
-                    bounds.Height - msga.Height);
+                    bounds.Width / 2 - messageSize.Width / 2,
+                    bounds.Height - messageSize.Height);
             }
 
             FretLocation[] notes = _fretboardControl.OnNotes;
@@ -204,29 +204,29 @@ namespace Quaveza
                 x += (nNotes - 1) * noteWidth;
             }
 
-            int _octaveOffset = 0;
+            int octaveOffset = 0;
 
             // Letter numbers run from A = 0 to G = 6. With topNote = 5 (F on the top line), the
             // first note's position is 7 - (letter - 5). For example, C = 2 gives y = 10.
             int noteNum = _fb.GetNoteLetterNum(notes[0].StringIndex, notes[0].FretIndex);
 
             int y = notesPerOctave - (noteNum - topNote);
-            // Raises _octaveOffset by whole octaves until the first note sits at or below position
+            // Raises octaveOffset by whole octaves until the first note sits at or below position
             // 9. Every later note then starts from a fixed low point and climbs from there.
-            while(y + _octaveOffset < notesOnStaff) {
-                _octaveOffset += notesPerOctave;
+            while(y + octaveOffset < notesOnStaff) {
+                octaveOffset += notesPerOctave;
             }
-            y += _octaveOffset;
-            int _prevY = y;
+            y += octaveOffset;
+            int prevY = y;
 
-            int middle = _fretboardControl.NoteSpan;
+            int noteSpan = _fretboardControl.NoteSpan;
 
             // Centres the span of notes vertically in the space left above the footer message. The
             // adjustment that follows then shifts the staff so the first note lands near the
             // middle of that span.
-            int yOfTop = (bounds.Height - (int)msga.Height - 15) / 2 - (middle * staffStep / 4) + 15;
+            int yOfTop = (bounds.Height - (int)messageSize.Height - 15) / 2 - (noteSpan * staffStep / 4) + 15;
 
-            yOfTop += ((middle - y - 1) * staffStep / 2);
+            yOfTop += ((noteSpan - y - 1) * staffStep / 2);
 
             DrawStaff(g, bounds, yOfTop);
             KeySignature keySig = _fb.scale.GetKeySignature();
@@ -264,16 +264,16 @@ namespace Quaveza
                 int fretInd = onNote.FretIndex;
                 noteNum = _fb.GetNoteLetterNum(stringInd,fretInd);
 
-                y = notesPerOctave - (noteNum - topNote) + _octaveOffset;
+                y = notesPerOctave - (noteNum - topNote) + octaveOffset;
                 // Each note must sit at or above the one before it. If the new position is lower,
                 // the note moves up an octave and so do all the notes after it.
-                if (y > _prevY)
+                if (y > prevY)
                 {
                     y -= notesPerOctave;
-                    _octaveOffset -= notesPerOctave;
+                    octaveOffset -= notesPerOctave;
                 }
 
-                _prevY = y;
+                prevY = y;
 
                 // Draws ledger lines below the staff at every even position from 10 down to the
                 // note. Above the staff, they are drawn at every even position from 0 up to the

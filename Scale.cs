@@ -337,7 +337,7 @@ namespace Quaveza
         {
             string[] bits = pattern.Name.Split();
 
-            Dictionary<string, string[]> foo = new Dictionary<string, string[]>();
+            Dictionary<string, string[]> scalesByWord = new Dictionary<string, string[]>();
 
             foreach (string bit in bits)
             {
@@ -346,7 +346,7 @@ namespace Quaveza
                     continue;
                 }
 
-                List<string> futz = new List<string>();
+                List<string> scales = new List<string>();
 
                 foreach (Pattern pat in Pattern.StandardPatterns)
                 {
@@ -358,15 +358,15 @@ namespace Quaveza
                     // inside longer names.
                     if (pat.Name.IndexOf(bit) != -1 && pat.Name.IndexOf("arpeggio") == -1)
                     {
-                        futz.Add(String.Format("{0} {1}", root, pat.Name));
+                        scales.Add(String.Format("{0} {1}", root, pat.Name));
                     }
                 }
-                if (futz.Count != 0)
+                if (scales.Count != 0)
                 {
-                    foo.Add(bit, futz.ToArray());
+                    scalesByWord.Add(bit, scales.ToArray());
                 }
             }
-            return foo;
+            return scalesByWord;
         }
 
 
