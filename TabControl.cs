@@ -128,16 +128,16 @@ namespace Quaveza
 				return;
 
 			//paint string labels
-			using(Font romanFont = new Font(FontFamily.GenericSerif, vSpacing*5/6, GraphicsUnit.Pixel))
+			using(Font labelFont = new Font(FontFamily.GenericSerif, vSpacing*5/6, GraphicsUnit.Pixel))
 			{
 				for(int currString=0; currString<nStrings;currString++)
 				{
 					string label = _fb.GetStringLabel(currString);
-					SizeF labelSize = g.MeasureString(label, romanFont);
+					SizeF labelSize = g.MeasureString(label, labelFont);
 					// String 0 is drawn on the bottom line, matching the fretboard.
 					int ypos = (int)(vMargin + (nStrings-currString-1)*vSpacing - labelSize.Height/2f);
 					RectangleF rect = new RectangleF(hMargin - labelSize.Width, ypos, labelSize.Width, labelSize.Height);
-					g.DrawString(label, romanFont, SystemBrushes.WindowText, rect);
+					g.DrawString(label, labelFont, SystemBrushes.WindowText, rect);
 				}
 			}
 
@@ -152,7 +152,7 @@ namespace Quaveza
 			int hAdvance = (int)Math.Round(noteSpacing/2.0 + keySigWidth) + hMargin;
 			// A descending scale starts at the right end and moves left by noteSpacing for each
 			// note.
-			if((int)_fb.scale.Dir == -1)
+			if(_fb.scale.Dir == Direction.Down)
 				hAdvance += (length - 1)*noteSpacing;
 			using(Font noteFont = new Font(FontFamily.GenericSansSerif, vSpacing, GraphicsUnit.Pixel))
 			{
