@@ -182,11 +182,11 @@ namespace Quaveza
 
 			// Centres the neck horizontally, but always leaves at least two fret widths on the
 			// left for string labels.
-			_leftOffset = (float) bounds.Width/2 - (float)_fretWidth * (nFrets-0.5f)/2;
+			_leftOffset = (float) bounds.Width/2 - _fretWidth * (nFrets-0.5f)/2;
 			if(_leftOffset < _fretWidth*2)
 				_leftOffset = _fretWidth*2;
 
-			_topOffset = (float) bounds.Height/2 - (float)_stringHeight*(nStrings-1)/2 + romanNumeralSize;
+			_topOffset = (float) bounds.Height/2 - _stringHeight*(nStrings-1)/2 + romanNumeralSize;
 
 			if( _selectBox.Left != -1 )
 			{
@@ -278,8 +278,8 @@ namespace Quaveza
 			// paint dots
 			using(Font romanFont = new Font(FontFamily.GenericSerif, romanNumeralSize, GraphicsUnit.Pixel))
 			{
-				float ddDiameter = _stringHeight / 2;
-				float mpStringLength = (nStrings - 1) * _stringHeight;
+				float dotDiameter = _stringHeight / 2;
+				float neckHeight = (nStrings - 1) * _stringHeight;
 				for(int i = 0; i < dotFrets.Length; ++i)
 				{
 					int dotFret = dotFrets[i];
@@ -288,23 +288,23 @@ namespace Quaveza
 						break;
 
 					int realDotFret = _lefty? nFrets - 1 - dotFret : dotFret;
-					float dotLeft = (realDotFret  - 0.5f) * _fretWidth - (ddDiameter / 2) + _leftOffset;
+					float dotLeft = (realDotFret  - 0.5f) * _fretWidth - (dotDiameter / 2) + _leftOffset;
 					if (_lefty){ dotLeft += _fretWidth; }
 
 					// The twelfth fret gets two dots, at one third and two thirds of the string
 					// span.
 					if (dotFret == 12)
 					{
-						float topY = mpStringLength/3 - (2 * ddDiameter / 3);
+						float topY = neckHeight/3 - (2 * dotDiameter / 3);
 						g.FillEllipse(Brushes.DarkSlateGray,
-							dotLeft, topY + _topOffset, ddDiameter, ddDiameter);
+							dotLeft, topY + _topOffset, dotDiameter, dotDiameter);
 						g.FillEllipse(Brushes.DarkSlateGray,
-							dotLeft, (mpStringLength * 2 / 3) - (ddDiameter / 3) + _topOffset, ddDiameter, ddDiameter);
+							dotLeft, (neckHeight * 2 / 3) - (dotDiameter / 3) + _topOffset, dotDiameter, dotDiameter);
 					}
 					else
 					{
 						g.FillEllipse(Brushes.DarkSlateGray,
-							dotLeft, (mpStringLength / 2) - (ddDiameter / 2) + _topOffset, ddDiameter, ddDiameter);
+							dotLeft, (neckHeight / 2) - (dotDiameter / 2) + _topOffset, dotDiameter, dotDiameter);
 					}
 
 					string label = Util.IntToRomanNumeral(dotFret);
@@ -384,11 +384,11 @@ namespace Quaveza
 						for (int fretToDisplay = 0; fretToDisplay < nFrets; fretToDisplay++)
 						{
 							// get location of current note (string, fret) in pixel coordinates
-							int tempXpos = _lefty ? nFrets - fretToDisplay : fretToDisplay;
+							int fretX = _lefty ? nFrets - fretToDisplay : fretToDisplay;
 							// String 0 is drawn at the bottom.
-							int tempStringToDisplay = nStrings-1-stringToDisplay;
-							RectangleF noteRect = new RectangleF((tempXpos - 1) * _fretWidth + _leftOffset + 2,
-								(tempStringToDisplay) * _stringHeight + _topOffset - _stringHeight / 2 + 2,
+							int fretY = nStrings-1-stringToDisplay;
+							RectangleF noteRect = new RectangleF((fretX - 1) * _fretWidth + _leftOffset + 2,
+								fretY * _stringHeight + _topOffset - _stringHeight / 2 + 2,
 								_fretWidth - 2, _stringHeight - 2);
 
 							int noteIndex = _fb.GetNoteIndex(stringToDisplay, fretToDisplay);
@@ -627,13 +627,13 @@ namespace Quaveza
 		}
 
 		public delegate void SelectionMovedDelegate();
-		private SelectionMovedDelegate h;
+		private SelectionMovedDelegate _selectionMoved;
 		public event SelectionMovedDelegate SelectionMoved {
 			// Synchronized accessors lock the instance while handlers are added or removed.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { h += value; }
+			add { _selectionMoved += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { h -= value; }
+			remove { _selectionMoved -= value; }
 		}
 		private void DoSelect()
 		{
@@ -642,7 +642,7 @@ namespace Quaveza
 			// Converts the box's left edge to a fret number; the +1 matches the box starting one
 			// fret width left of _leftOffset. With _leftOffset 40, _fretWidth 20 and box left 80,
 			// this gives fret 3.
-			int fretLeft = (int) System.Math.Round((_selectBox.Left - _leftOffset)/_fretWidth)+1;
+			int fretLeft = (int) Math.Round((_selectBox.Left - _leftOffset)/_fretWidth)+1;
 			if(_lefty)
 				fretLeft = _fb.NumFrets+1-nSelectedFrets - fretLeft;
 			if(fretLeft < 0)
@@ -677,18 +677,18 @@ namespace Quaveza
 				{
 					for (int currFret = fretLeft; currFret < fretRight; currFret++)
 					{
-						int thisString = _fb.GetNoteIndex(currStr, currFret);
-						if (thisString != -1)	// -1 = no note
+						int thisNote = _fb.GetNoteIndex(currStr, currFret);
+						if (thisNote != -1)	// -1 = no note
 						{
 							if (currNote == -1) // first
 							{
-								firstNoteInScale = currNote = thisString;
+								firstNoteInScale = currNote = thisNote;
 							}
-							if (currNote != thisString)
+							if (currNote != thisNote)
 							{
 								// jump to next note if not missing one
-								int numFretsToSkip = ((thisString + numNotesInScale) - currNote) % numNotesInScale;
-								if (numFretsToSkip > numNotesInScale / 2)
+								int numNotesToSkip = ((thisNote + numNotesInScale) - currNote) % numNotesInScale;
+								if (numNotesToSkip > numNotesInScale / 2)
 								{
 									continue;
 								}
@@ -697,7 +697,7 @@ namespace Quaveza
 							// Walks currNote up to this note, adding each skipped degree from a
 							// neighbouring string or from outside the window. The first failed
 							// lookup reverses fillStep once.
-							while (currNote != thisString)
+							while (currNote != thisNote)
 							{
 								int fillString, fillFret;
 								if ((fillStep == 1) && (currStr != 0))
@@ -749,8 +749,8 @@ namespace Quaveza
 					% notesPerOctave) + (octavesCrossed*notesPerOctave);
 				// Handlers run after _noteSpan is updated, so a listener that reads NoteSpan sees
 				// the new value.
-				if (h != null)
-					h();
+				if (_selectionMoved != null)
+					_selectionMoved();
 			}
 			Invalidate();
 		}
