@@ -37,7 +37,7 @@ namespace Quaveza
 
 
 		public delegate void NewChordDel(int[] fingeredFrets);
-		NewChordDel d;
+		NewChordDel newChord;
 		/// <summary>
 		/// Handlers are added and removed under a lock; they receive the live array, not a copy.
 		/// </summary>
@@ -46,12 +46,12 @@ namespace Quaveza
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
 			{
-				d += value;
+				newChord += value;
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove
 			{
-				d -= value;
+				newChord -= value;
 			}
 		}
 
@@ -112,9 +112,9 @@ namespace Quaveza
 			set
 			{
 				fingeredFrets = (int[])value.Clone();
-				if (d != null)
+				if (newChord != null)
 				{
-					d(fingeredFrets);
+					newChord(fingeredFrets);
 				}
 
 				showHover = false;
@@ -156,9 +156,8 @@ namespace Quaveza
 			{
 				leftOffset = fretWidth * 2f;
 			}
-			// The extra 10 pixels push the board down to leave room for the fret numerals above
-			// it.
-			topOffset = bounds.Height / 2 - (stringHeight * (numStrings - 1)) / 2 + 10;
+			// The board is pushed down by the height of the fret numerals drawn above it.
+			topOffset = bounds.Height / 2 - (stringHeight * (numStrings - 1)) / 2 + romanNumeralSize;
 		}
 
 		internal void DoPaint(PaintEventArgs e, Rectangle bounds, bool paintBackground)
@@ -227,8 +226,8 @@ namespace Quaveza
 
 					// Mirrors the marker column for left-handed layout; the later += fretWidth
 					// shifts it back to sit between the mirrored fret lines.
-					int iii = lefty ? numFrets-1 - fretIndex : fretIndex;
-					float x = (iii - 0.5f) * fretWidth - (dotSize/2) + (leftOffset);
+					int realDotFret = lefty ? numFrets-1 - fretIndex : fretIndex;
+					float x = (realDotFret - 0.5f) * fretWidth - (dotSize/2) + (leftOffset);
 					if (lefty)
 					{
 						x += fretWidth;
@@ -237,8 +236,8 @@ namespace Quaveza
                     // span; other marker frets get one dot centred.
                     if (fretIndex == 12)
                     {
-                        g.FillEllipse(Brushes.DarkSlateGray, x, ((int)(numStrings/3) - 0.5f ) * stringHeight - (dotSize/2) + (topOffset), dotSize, dotSize);
-                        g.FillEllipse(Brushes.DarkSlateGray, x, ((int)(numStrings*2/3) - 0.5f ) * stringHeight - (dotSize/2) + (topOffset), dotSize, dotSize);
+                        g.FillEllipse(Brushes.DarkSlateGray, x, (numStrings/3 - 0.5f ) * stringHeight - (dotSize/2) + (topOffset), dotSize, dotSize);
+                        g.FillEllipse(Brushes.DarkSlateGray, x, (numStrings*2/3 - 0.5f ) * stringHeight - (dotSize/2) + (topOffset), dotSize, dotSize);
                     }
                     else
                     {
@@ -248,21 +247,21 @@ namespace Quaveza
 					
 					string s = Util.IntToRomanNumeral(fretIndex);
 					SizeF sz = g.MeasureString(s, f);
-					g.DrawString(s, f, SystemBrushes.GrayText, iii*fretWidth - sz.Width/2 + leftOffset, topOffset - sz.Height - stringHeight/2);
+					g.DrawString(s, f, SystemBrushes.GrayText, realDotFret*fretWidth - sz.Width/2 + leftOffset, topOffset - sz.Height - stringHeight/2);
 				}
 			}
 
-			for (int iii = 0; iii < numFrets; iii++)
+			for (int i = 0; i < numFrets; i++)
 			{
-				float x = iii * fretWidth + leftOffset; 
+				float x = i * fretWidth + leftOffset; 
 				g.DrawLine(SystemPens.ControlText, x, topOffset, x, stringHeight * (numStrings-1) + topOffset);
 			}
 
 			using (Pen p = new Pen(Color.FromArgb(0x33, 0x33, 0x11), 1))
 			{
-				for (int iii = 0; iii < numStrings; iii++)
+				for (int i = 0; i < numStrings; i++)
 				{
-					float y = iii * stringHeight + topOffset; 
+					float y = i * stringHeight + topOffset; 
 					g.DrawLine(p, leftOffset, y, fretWidth * (numFrets - 1) + leftOffset, y);
 				}
 			}
@@ -270,12 +269,12 @@ namespace Quaveza
 			using (Font noteFont = new Font(FontFamily.GenericSansSerif, fretWidth/2, GraphicsUnit.Pixel))
 			using (Font numFont = new Font(FontFamily.GenericMonospace, fretWidth/2, GraphicsUnit.Pixel))
 			{
-				for (int iii = 0; iii < numStrings; iii++)
+				for (int i = 0; i < numStrings; i++)
 				{
-					string s = tuning.GetStringLabel(iii);
+					string s = tuning.GetStringLabel(i);
 
 					SizeF sz = g.MeasureString(s, numFont);
-					int y = (int)(this.topOffset + ((numStrings-1) - iii) * stringHeight - sz.Height/2);
+					int y = (int)(this.topOffset + ((numStrings-1) - i) * stringHeight - sz.Height/2);
 					int x;
 					if (lefty)
 					{
@@ -287,22 +286,22 @@ namespace Quaveza
 					}
 					g.DrawString(s, numFont, SystemBrushes.ControlText, x, y);
 
-					int fret = fingeredFrets[iii];
+					int fret = fingeredFrets[i];
 
 					if (fret != -1)
 					{
 						// In left-handed layout frets run right to left, so fret f is drawn in
 						// column numFrets - f.
 						int fretX = lefty ? numFrets - fret : fret;
-						int fretY = numStrings - 1 - iii;
+						int fretY = numStrings - 1 - i;
 						RectangleF rect = new RectangleF((fretX - 1) * fretWidth + leftOffset + 2,
 							fretY * stringHeight + topOffset - stringHeight / 2 + 2, 
 							fretWidth  - 2,
 							stringHeight - 2);
-						string text = tuning.GetNoteName(iii, fret);
+						string text = tuning.GetNoteName(i, fret);
 						SizeF sz2 = g.MeasureString(text, noteFont, (int)fretWidth);
 
-						NoteColors nc = NoteColors.Create(iii, fret);
+						NoteColors nc = NoteColors.Create(i, fret);
 
 						if (nc.DotBrush != null)
 						{
@@ -325,7 +324,7 @@ namespace Quaveza
 							int fretX = lefty ? numFrets : 0;
 
 							SizeF sz2 = g.MeasureString("X", noteFont2, (int)fretWidth);
-							RectangleF rect = getFretRectangleF(iii, fretX);
+							RectangleF rect = getFretRectangleF(i, fretX);
 							g.DrawString("X", noteFont2, SystemBrushes.WindowText,
 								rect.Left + rect.Width /2 - sz2.Width/2, rect.Top + rect.Height/2 - sz2.Height/2);
 						}
@@ -448,9 +447,9 @@ namespace Quaveza
 			// The barre row sets every string to the same fret, firing NewChord once per string.
 			if (stringIndex == numStrings)
 			{
-				for (int iii = 0; iii < numStrings; iii++)
+				for (int i = 0; i < numStrings; i++)
 				{
-					this.markFretPlayed(iii, fretIndex);
+					this.markFretPlayed(i, fretIndex);
 				}
 				return;
 			}
@@ -470,9 +469,9 @@ namespace Quaveza
 		private void markFretPlayed(int stringIndex, int fretIndex)
 		{
 			fingeredFrets[stringIndex] = fretIndex;
-			if (d != null)
+			if (newChord != null)
 			{
-				d(fingeredFrets);
+				newChord(fingeredFrets);
 			}
 			showHover = false;
 			Invalidate();
@@ -564,13 +563,13 @@ namespace Quaveza
 		
 		public void MarkAll(int fretIndex)
 		{
-			for (int iii = 0; iii < numStrings; iii++)
+			for (int i = 0; i < numStrings; i++)
 			{
-				this.fingeredFrets[iii] = fretIndex;
+				this.fingeredFrets[i] = fretIndex;
 				Invalidate();
-				if (d != null)
+				if (newChord != null)
 				{
-					d(this.fingeredFrets);
+					newChord(this.fingeredFrets);
 				}
 			}
 		}
@@ -587,23 +586,23 @@ namespace Quaveza
 
 				// When the new tuning has a different string count, existing frets are kept for
 				// surviving strings and new strings start unplayed.
-				int oldStringCount = tuning.NoteNums.Length;
-				if (oldStringCount != numStrings)
+				int newStringCount = tuning.NoteNums.Length;
+				if (newStringCount != numStrings)
 				{
-					int[] newFF = new int[oldStringCount];
-					for (int iii = 0; iii < oldStringCount; iii++)
+					int[] newFrets = new int[newStringCount];
+					for (int i = 0; i < newStringCount; i++)
 					{
-						newFF[iii] = (iii < numStrings) ? fingeredFrets[iii] : -1;
+						newFrets[i] = (i < numStrings) ? fingeredFrets[i] : -1;
 					}
-					fingeredFrets = newFF;
-					numStrings = oldStringCount;
+					fingeredFrets = newFrets;
+					numStrings = newStringCount;
 					this.hoverFret = -1;
 					this.hoverString = -1;
 				}
 				Invalidate();
-				if (d != null)
+				if (newChord != null)
 				{
-					d(this.fingeredFrets);
+					newChord(this.fingeredFrets);
 				}
 			}
 		}
@@ -659,7 +658,7 @@ namespace Quaveza
 				else
 				{
 					ret = string.Format("String {0}, Fret {1}: {2}", 
-						numStrings - stringIndex, fretIndex, tuning.GetNoteName(stringIndex, fretIndex));
+						actualStringIndex, fretIndex, tuning.GetNoteName(stringIndex, fretIndex));
 				}
 			}
 			
