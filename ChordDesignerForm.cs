@@ -476,8 +476,7 @@ namespace Quaveza
         {
             // interval must lie in 1..11; interval 0 would read index -1. The callers pass only
             // nonzero intervals.
-            string name = IntervalNames[interval-1];
-            return name;
+            return IntervalNames[interval-1];
         }
 
         // Names the chord given the root and intervals.
@@ -644,7 +643,7 @@ namespace Quaveza
                     if (intervalName.Length == 1)
                         alterations = alterations + "add" + intervalName;
                     else
-                        alterations = alterations + "add" + Util.NoteNumToName((interval + rootNum));
+                        alterations = alterations + "add" + Util.NoteNumToName(interval + rootNum);
                 }
 
             }
@@ -688,7 +687,7 @@ namespace Quaveza
             Size sz = panel.ClientSize;
 
             List<int> rowWidths = new List<int>();  // width of row
-            List<int> rowCounts = new List<int>();  // nuber of controls in row
+            List<int> rowCounts = new List<int>();  // number of controls in row
             rowWidths.Add(0);
             rowCounts.Add(0);
             int row = 0;
@@ -880,8 +879,8 @@ namespace Quaveza
                     notes.Add(midiNote);
                 }
 
-            // The chord is played for 1500 with 50 passed as the next value, using the tuning's
-            // MIDI program.
+            // The chord sounds for 1500 ms, its notes started 50 ms apart, on the tuning's MIDI
+            // program.
             SimpleMidiLib.MidiPlayer.Instance.QueueChord(notes.ToArray(), 1500, 50, tuning.MidiProgram);
 
         }
@@ -943,33 +942,33 @@ namespace Quaveza
 
             // The names printed are those from the last fretboard change, which stay null until
             // the first chord is named.
-            DesignerPrinter form5 = new DesignerPrinter(fbControl, names);
+            DesignerPrinter doc = new DesignerPrinter(fbControl, names);
 
-            PrintDialog form6 = new PrintDialog();
-            form6.Document = form5;
-            DialogResult result = form6.ShowDialog();
+            PrintDialog dialog = new PrintDialog();
+            dialog.Document = doc;
+            DialogResult result = dialog.ShowDialog();
 
             // If the result is OK then print the document.
             if (result == DialogResult.OK)
             {
-                form5.Print();
+                doc.Print();
             }
-            form6.Dispose();
-            form5.Dispose();
+            dialog.Dispose();
+            doc.Dispose();
         }
 
         public void PrintPreview()
         {
-            DesignerPrinter form5 = new DesignerPrinter(fbControl, names);
+            DesignerPrinter doc = new DesignerPrinter(fbControl, names);
 
-            PrintPreviewDialog form6 = new PrintPreviewDialog();
-            form6.Document = form5;
+            PrintPreviewDialog dialog = new PrintPreviewDialog();
+            dialog.Document = doc;
             // The preview opens over the same bounds as this control.
-            form6.Bounds = Bounds;
+            dialog.Bounds = Bounds;
 
-            form6.ShowDialog(this);
-            form6.Dispose();
-            form5.Dispose();
+            dialog.ShowDialog(this);
+            dialog.Dispose();
+            doc.Dispose();
         }
 
 
@@ -1023,7 +1022,7 @@ namespace Quaveza
                 int height = fbc.ComputeHeight(rect.Width);
                 Rectangle dest = new Rectangle(rect.Left, y, rect.Width, height);
                 // The fretboard draws itself into the printer's Graphics at a height worked out
-                // for the page width; false is passed for the last argument.
+                // for the page width, without its wood background.
                 fbc.DoPaint(new PaintEventArgs(gr, dest), dest, false);
                 y += height;
 
