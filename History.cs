@@ -77,7 +77,7 @@ namespace Quaveza
 			get
 			{
 				List<T> ret = new List<T>();
-				for (int i = current + 1, cns = this.Count; i < cns; i++)
+				for (int i = current + 1; i < Count; i++)
 				{
 					ret.Add(this[i]);
 				}

@@ -1,4 +1,3 @@
-using Quaveza;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
@@ -51,13 +50,13 @@ namespace Quaveza
             Rectangle r = e.MarginBounds;
             _pageNum++;
             // A ToPage of zero means no page range was chosen, so every page renders.
-            int ToPage = e.PageSettings.PrinterSettings.ToPage;
+            int toPage = e.PageSettings.PrinterSettings.ToPage;
 
             bool allowMorePages = false;
 
             // render to screen and printer
-            bool render = (_pageNum >= e.PageSettings.PrinterSettings.FromPage && _pageNum <= ToPage)
-                          || ToPage == 0;
+            bool render = (_pageNum >= e.PageSettings.PrinterSettings.FromPage && _pageNum <= toPage)
+                          || toPage == 0;
 
             // Pages outside the chosen range still run the layout below without drawing, so page
             // numbers stay in step with a full print.

@@ -174,7 +174,7 @@ namespace Quaveza
 				case 3:
 					return ret + "3rd";
 				default:
-					return ret + "" + ((i % 10)).ToString() + "th";
+					return ret + (i % 10) + "th";
 			}
 		}
 
@@ -188,17 +188,17 @@ namespace Quaveza
 			List<int> chord = new List<int>();
 			chord.Add(0);
 			chord.AddRange(chordIn);
-			int cn = chord.Count;
+			int count = chord.Count;
 
 			// Because the root is counted, a step count equal to the note count wraps to 0, root
 			// position, with no movement.
-			steps %= cn;
+			steps %= count;
 
 			List<int> ret = new List<int>();
 			movement = chord[steps];
-			for (int i = 1; i < cn; i++)
+			for (int i = 1; i < count; i++)
 			{
-				ret.Add((chord[(i + steps) % cn] + 12 - movement) % 12);
+				ret.Add((chord[(i + steps) % count] + 12 - movement) % 12);
 			}
 			return ret;
 		}

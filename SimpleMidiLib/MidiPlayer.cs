@@ -221,7 +221,7 @@ namespace SimpleMidiLib
                 {
                     if (handle != 0)
                     {
-                        int error = midiOutClose(handle);
+                        midiOutClose(handle);
                         handle = 0;
                     }
                 }
