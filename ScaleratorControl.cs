@@ -19,12 +19,11 @@ namespace Quaveza
 
             // One handler serves both drop-downs. The clicked item's Tag holds the HistoryItem to
             // restore.
-            ToolStripItemClickedEventHandler hmic = HistoryMenu_ItemClicked;
             splitButtonBack.ContextMenuStrip = new ContextMenuStrip();
-            splitButtonBack.ContextMenuStrip.ItemClicked += hmic;
+            splitButtonBack.ContextMenuStrip.ItemClicked += HistoryMenu_ItemClicked;
             splitButtonBack.ShowSplit = true;
             splitButtonForward.ContextMenuStrip = new ContextMenuStrip();
-            splitButtonForward.ContextMenuStrip.ItemClicked += hmic;
+            splitButtonForward.ContextMenuStrip.ItemClicked += HistoryMenu_ItemClicked;
             splitButtonForward.ShowSplit = true;
 
             comboBoxType.DataSource = new BindingSource(Pattern.StandardPatterns, null);
@@ -497,11 +496,6 @@ namespace Quaveza
             }
 
             fretboardControl.HoveredNoteNums = (List<int>) myData;
-            StringBuilder sb = new StringBuilder("Hovered noteNums: ");
-            foreach (int noteNum in fretboardControl.HoveredNoteNums)
-            {
-                sb.Append(" " + noteNum);
-            }
         }
 
         /// <summary>
@@ -546,7 +540,6 @@ namespace Quaveza
             richTextBoxRelatedChords.Clear();
             richTextBoxRelatedChords.ClearToolTips();
             RichTextBoxEx.RelatedItem[] relatedItems = new RichTextBoxEx.RelatedItem[ccs.Length];
-            RichTextBoxEx.ToolTipDesc.HoverDelegate hd = hoverFunc;
             for (int i = 0; i < ccs.Length; i++)
             {
                 StringBuilder sb = new StringBuilder(ccs[i].Name);
@@ -559,7 +552,7 @@ namespace Quaveza
                     separator = ", ";
                 }
                 relatedItems[i] = new RichTextBoxEx.RelatedItem(ccs[i].Name, sb.ToString(),
-                    hd, new List<int>(ccs[i].NoteNums));
+                    hoverFunc, new List<int>(ccs[i].NoteNums));
             }
             // Each FillRelatedList call gets the previous call's pendingReturn, so the sections
             // are separated correctly however many are non-empty.
@@ -763,8 +756,6 @@ namespace Quaveza
         {
             MidiPlayer midip = MidiPlayer.Instance;
 
-            MidiPlayer.NoteStartDelegate nd = noteStarted;
-
             // While midiGoing is set, input changes only record that the button should be enabled
             // again. Otherwise they could re-enable it in the middle of playback.
             midiGoing = true;
@@ -791,7 +782,7 @@ namespace Quaveza
                 }
 
                 midip.QueueNote(fl.GetMidiNoteNum(fb.Tuning), dur,
-                    fb.Tuning.MidiProgram, nd, null, fl);
+                    fb.Tuning.MidiProgram, noteStarted, null, fl);
             }
             // The run did not end on the root, so it turns around and plays back toward the root.
             if (!noEnd)
@@ -811,7 +802,7 @@ namespace Quaveza
                         dur = lastNoteDuration;
                     }
                     midip.QueueNote(fl.GetMidiNoteNum(fb.Tuning), dur,
-                        fb.Tuning.MidiProgram, nd, null, fl);
+                        fb.Tuning.MidiProgram, noteStarted, null, fl);
                 }
             }
 
