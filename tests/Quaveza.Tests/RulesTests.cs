@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Quaveza.Tests
 {
-    // The rules the jobs rest on.
+    // The rules the Scalerator and the Chord Designer rest on: naming, spelling, tunings, history, pages.
     public class RulesTests
     {
         [Fact]
